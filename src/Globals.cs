@@ -1,0 +1,60 @@
+using System;
+using System.CodeDom.Compiler;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Office = Microsoft.Office.Core;
+
+namespace secOutlook {
+    [GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "10.0.0.0")]    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    sealed partial class Globals {
+        private Globals() {
+        }
+        
+        internal static ThisAddIn ThisAddIn {
+            get {
+                return _ThisAddIn;
+            }
+            set {
+                if ((_ThisAddIn == null)) {
+                    _ThisAddIn = value;
+                }
+                else {
+                    throw new System.NotSupportedException();
+                }
+            }
+        }
+        
+        internal static Microsoft.Office.Tools.Outlook.Factory Factory {
+            get {
+                return _factory;
+            }
+            set {
+                if ((_factory == null)) {
+                    _factory = value;
+                }
+                else {
+                    throw new System.NotSupportedException();
+                }
+            }
+        }
+        
+        internal static ThisRibbonCollection Ribbons {
+            get {
+                if ((_ThisRibbonCollection == null)) {
+                    _ThisRibbonCollection = new ThisRibbonCollection(((Microsoft.Office.Tools.Factory)(_factory)).GetRibbonFactory());
+                }
+                return _ThisRibbonCollection;
+            }
+        }
+        
+        internal static ThisFormRegionCollection FormRegions {
+            get {
+                if ((_ThisFormRegionCollection == null)) {
+                    _ThisFormRegionCollection = new ThisFormRegionCollection(ThisAddIn.GetFormRegions());
+                }
+                return _ThisFormRegionCollection;
+            }
+        }
+    }
+}
