@@ -42,6 +42,8 @@ namespace secOutlook
                     new Outlook.InspectorEvents_DeactivateEventHandler(eventsWrapper_Deactivate);
                 eventsWrapper.PageChange +=
                     new Outlook.InspectorEvents_PageChangeEventHandler(PageChange);
+
+                Initialize();
             }
         }
 
@@ -93,7 +95,7 @@ namespace secOutlook
         /// </summary>
         public static InspectorWrapper GetWrapperFor(Outlook.Inspector inspector)
         {
-            string value = inspector.CurrentItem.GetType().InvokeMember("MessageClass", BindingFlags.GetProperty, null, inspector.CurrentItem, null);
+            string value = (string)inspector.CurrentItem.GetType().InvokeMember("MessageClass", BindingFlags.GetProperty, null, inspector.CurrentItem, null);
             switch (value)
             {
                 case "IPM.Contact":

@@ -30,7 +30,7 @@ namespace secOutlook
         /// Attachment file name mapped to Outlook's temporary file path. Entries stay here until
         /// their source is resolved, so the send loop runs until this is empty.
         /// </summary>
-        Dictionary<String, String> m_DictionaryCacheAttachments = null;
+        Dictionary<String, String> m_DictionaryCacheAttachments = new Dictionary<String, String>();
         /// <summary>
         /// Keeps the hook enabled at most once per wrapper, because each enable raises the shared
         /// reference count in the hook API.
@@ -51,6 +51,34 @@ namespace secOutlook
         {
             get;
             private set;
+        }
+
+        protected override void Initialize()
+        {
+            Item = (Outlook.MailItem)Inspector.CurrentItem;
+            Outlook.ItemEvents_10_Event itemEvents = (Outlook.ItemEvents_10_Event)Item;
+            itemEvents.BeforeAttachmentWriteToTempFile += new Outlook.ItemEvents_10_BeforeAttachmentWriteToTempFileEventHandler(Item_BeforeAttachmentWriteToTempFileEventHandler);
+            itemEvents.AttachmentAdd += new Outlook.ItemEvents_10_AttachmentAddEventHandler(Item_AttachmentAdd);
+            itemEvents.AttachmentRemove += new Outlook.ItemEvents_10_AttachmentRemoveEventHandler(Item_AttachmentRemove);
+            itemEvents.Send += new Outlook.ItemEvents_10_SendEventHandler(Item_Send);
+        }
+
+        /// <summary>
+        /// Stops listening to the item and releases the hook enable that this wrapper made.
+        /// </summary>
+        protected override void Close()
+        {
+            Outlook.ItemEvents_10_Event itemEvents = (Outlook.ItemEvents_10_Event)Item;
+            itemEvents.BeforeAttachmentWriteToTempFile -= new Outlook.ItemEvents_10_BeforeAttachmentWriteToTempFileEventHandler(Item_BeforeAttachmentWriteToTempFileEventHandler);
+            itemEvents.AttachmentAdd -= new Outlook.ItemEvents_10_AttachmentAddEventHandler(Item_AttachmentAdd);
+            itemEvents.AttachmentRemove -= new Outlook.ItemEvents_10_AttachmentRemoveEventHandler(Item_AttachmentRemove);
+            itemEvents.Send -= new Outlook.ItemEvents_10_SendEventHandler(Item_Send);
+
+            if (m_boolCalledEnableHook)
+            {
+                Globals.ThisAddIn.m_secOutlookHookWin32API._secRMMOutlook_DisableHook();
+                m_boolCalledEnableHook = false;
+            }
         }
 
         /// <summary>
@@ -235,9 +263,7 @@ namespace secOutlook
                             else
                             {
                                 StringBuilderAttachments.Append(attachmentLoop.FileName);
-                                // The body is lowercased before this check but the file name is
-                                // not, so a name with capitals never matches here.
-                                if (Item.HTMLBody.ToLower().Contains("cid:" + attachmentLoop.FileName))
+                                if (Item.HTMLBody.ToLower().Contains("cid:" + attachmentLoop.FileName.ToLower()))
                                 {
                                     StringBuilderAttachments.Append(" (embedded in email)");
                                 }
@@ -366,9 +392,8 @@ namespace secOutlook
 
                     if (intFilePathIndex != -1)
                     {
-                        // Add throws if the name is already present. The catch below turns that
-                        // into a message and a false result.
-                        m_DictionaryOfAttachments.Add(_name, SortedListOpenedFiles.Values[intFilePathIndex]);
+                        // A name resolved before (removed and attached again) takes the new path.
+                        m_DictionaryOfAttachments[_name] = SortedListOpenedFiles.Values[intFilePathIndex];
                         boolProcessedSuccess = true;
                     }
                 }
