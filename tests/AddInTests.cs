@@ -87,6 +87,10 @@ namespace secOutlook.Tests
 
         private static List<string> Entries()
         {
+            if (!EventLog.Exists("secOutlook"))
+            {
+                return new List<string>();
+            }
             using (EventLog eventLog = new EventLog("secOutlook", "."))
             {
                 return eventLog.Entries.Cast<EventLogEntry>().OrderBy(entry => entry.Index).Select(entry => entry.ReplacementStrings[0]).ToList();
