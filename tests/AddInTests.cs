@@ -153,6 +153,48 @@ namespace secOutlook.Tests
         }
 
         [Fact]
+        public void Start_WithoutHookDllWarnsAndCancelsOnlySendsWithAttachments()
+        {
+            string stringBase = NewFolder();
+            foreach (string stringFile in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                if (Path.GetFileName(stringFile) != "secOutlook2.dll")
+                {
+                    File.Copy(stringFile, Path.Combine(stringBase, Path.GetFileName(stringFile)));
+                }
+            }
+            AppDomain domain = AppDomain.CreateDomain("without hook DLL", null, new AppDomainSetup { ApplicationBase = stringBase });
+            domain.SetData("file", NewFile(m_stringDir1, "secret.txt", "secret"));
+            domain.DoCallBack(StartAndSendWithoutHookDll);
+            string[] result = (string[])domain.GetData("result");
+            AppDomain.Unload(domain);
+
+            Assert.StartsWith("secOutlook could not initialize properly.", result[0]);
+            Assert.Equal("False", result[1]);
+            Assert.StartsWith("Send failed due to attachments\n", result[2]);
+            Assert.Equal("True", result[3]);
+        }
+
+        /// <summary>
+        /// In its own AppDomain: the start's first message, whether a mail with an attachment went,
+        /// the last message of that send, and whether the mail went once the attachment was removed.
+        /// </summary>
+        private static void StartAndSendWithoutHookDll()
+        {
+            Host host = new Host("me@corp.example");
+            List<string> texts = Answering(DialogResult.OK, host.Start);
+            Outlook.Inspector inspector = host.NewMail("b@other.example", "", "", "plans", "", new string[0]);
+            Outlook.MailItem mail = (Outlook.MailItem)inspector.CurrentItem;
+            mail.Attachments.Add((string)AppDomain.CurrentDomain.GetData("file"));
+            bool boolSentWithAttachment = true;
+            texts.Add(Answering(DialogResult.OK, () => boolSentWithAttachment = mail.Send()).LastOrDefault());
+            Host.Remove(mail, "secret.txt");
+            bool boolSentWithout = false;
+            List<string> textsWithout = Answering(DialogResult.OK, () => boolSentWithout = mail.Send());
+            AppDomain.CurrentDomain.SetData("result", new[] { texts[0], boolSentWithAttachment.ToString(), texts[texts.Count - 1], (boolSentWithout && textsWithout.Count == 0).ToString() });
+        }
+
+        [Fact]
         public void Inspectors_ContactsAreNotShownOthersAreAndClosingReleasesWrappers()
         {
             int intWrappers = WrappersOf(Globals.ThisAddIn).Count;
