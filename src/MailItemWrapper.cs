@@ -436,8 +436,7 @@ namespace secOutlook
 
         /// <summary>
         /// Reads the size and write time from the source path. If that fails, it tries the cached
-        /// temp path with the file name appended. Returns false when both fail, leaving 0 and
-        /// MinValue.
+        /// temp path. Returns false when both fail, leaving 0 and MinValue.
         /// </summary>
         private bool GetAttachedFileInfo(String stringAttachmentFileName_in, String stringAttachmentCompletePath_in,
             out long longFileLength_out, out DateTime DateTimeLastWriteTime_out)
@@ -462,7 +461,7 @@ namespace secOutlook
                 {
                     if (m_DictionaryCacheAttachments.ContainsKey(stringAttachmentFileName_in))
                     {
-                        String stringPath = m_DictionaryCacheAttachments[stringAttachmentFileName_in] + stringAttachmentFileName_in;
+                        String stringPath = m_DictionaryCacheAttachments[stringAttachmentFileName_in];
                         System.IO.FileInfo FileInfo1 = new System.IO.FileInfo(stringPath);
                         longFileLength_out = FileInfo1.Length;
                         DateTimeLastWriteTime_out = FileInfo1.LastWriteTime;
@@ -510,12 +509,12 @@ namespace secOutlook
 
         /// <summary>
         /// True unless some To, Cc or Bcc domain differs from the sender's, ignoring case. A sender
-        /// address that does not yield exactly one domain returns true.
+        /// address that does not yield exactly one domain returns false.
         /// </summary>
         private bool IsSameDomain(String stringFromEmail_in, String stringTo_in, String stringCC_in, String stringBCC_in)
         {
             List<String> List_Sender = GetEmailWithoutUserName(stringFromEmail_in);
-            bool boolSameDomain = true;
+            bool boolSameDomain = false;
 
             if (List_Sender.Count == 1)
             {
@@ -540,6 +539,7 @@ namespace secOutlook
         }
 
         //Splits up a string of form "blah1@company1.com; blah12@company2.com" to list of {company1.com, company2.com}
+        //An entry that is not an address, such as a display name, stays whole, so it matches no domain.
         private List<String> GetEmailWithoutUserName(String stringEmailList_in)
         {
             List<String> List_Out = new List<string>();
@@ -548,9 +548,10 @@ namespace secOutlook
                 foreach (String stringEmail in stringEmailList_in.Split(';'))
                 {
                     String[] stringDomaneArray = stringEmail.Split('@');
-                    if ((stringDomaneArray.Length == 2) && !List_Out.Contains(stringDomaneArray[1]))
+                    String stringDomain = (stringDomaneArray.Length == 2) ? stringDomaneArray[1] : stringEmail.Trim();
+                    if ((stringDomain.Length != 0) && !List_Out.Contains(stringDomain))
                     {
-                        List_Out.Add(stringDomaneArray[1]);
+                        List_Out.Add(stringDomain);
                     }
                 }
             }

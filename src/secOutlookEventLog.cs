@@ -12,7 +12,7 @@ namespace secOutlook
         public static void WriteToEventLog(string stringLogName_in, string stringSource_in, string stringMessage_in, EventLogEntryType EventLogEntryType_in, long longEventId_in)
         {
 
-            EventLog eventLog = new EventLog(m_stringEventLogName, ".", m_stringEventSourceName);
+            EventLog eventLog = new EventLog(stringLogName_in, ".", stringSource_in);
 
             try
             {

@@ -136,7 +136,8 @@ namespace secOutlook
             // managed string.
             _secRMMOutlook_GetFilesFinish();
 
-            foreach (String stringLine in stringAttachments.Split(';'))
+            // Start gives null when the DLL is not loaded, the native call fails or returns no string.
+            foreach (String stringLine in (stringAttachments ?? String.Empty).Split(';'))
             {
                 String[] stringLineArray = stringLine.Split('~');
                 if (stringLineArray.Length == 2)
@@ -205,8 +206,7 @@ namespace secOutlook
                 {
                     // The native disable and the clearing of the opened-file list run only on the
                     // last release.
-                    Interlocked.Decrement(ref m_intReferenceCount);
-                    if (m_intReferenceCount == 0)
+                    if (Interlocked.Decrement(ref m_intReferenceCount) == 0)
                     {
                         intErrorOut = m_psecRMMOutlook_DisableHook();
                         Globals.ThisAddIn.ClearSortedListOpenedFiles();

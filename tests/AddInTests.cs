@@ -173,11 +173,13 @@ namespace secOutlook.Tests
             Assert.Equal("False", result[1]);
             Assert.StartsWith("Send failed due to attachments\n", result[2]);
             Assert.Equal("True", result[3]);
+            Assert.Equal("True", result[4]);
         }
 
         /// <summary>
         /// In its own AppDomain: the start's first message, whether a mail with an attachment went,
-        /// the last message of that send, and whether the mail went once the attachment was removed.
+        /// the last message of that send, whether the mail went once the attachment was removed, and
+        /// whether fetching the hook's files gives nothing.
         /// </summary>
         private static void StartAndSendWithoutHookDll()
         {
@@ -191,7 +193,8 @@ namespace secOutlook.Tests
             Host.Remove(mail, "secret.txt");
             bool boolSentWithout = false;
             List<string> textsWithout = Answering(DialogResult.OK, () => boolSentWithout = mail.Send());
-            AppDomain.CurrentDomain.SetData("result", new[] { texts[0], boolSentWithAttachment.ToString(), texts[texts.Count - 1], (boolSentWithout && textsWithout.Count == 0).ToString() });
+            AppDomain.CurrentDomain.SetData("result", new[] { texts[0], boolSentWithAttachment.ToString(), texts[texts.Count - 1], (boolSentWithout && textsWithout.Count == 0).ToString(),
+                (Globals.ThisAddIn.m_secOutlookHookWin32API._secRMMOutlook_GetFiles() == null).ToString() });
         }
 
         [Fact]
@@ -241,12 +244,14 @@ namespace secOutlook.Tests
         {
             string stringForwarded = NewFile(m_stringDir1, "minutes.txt", "old");
             string stringEmbedded = NewFile(m_stringDir1, "Logo.PNG", "png");
-            Outlook.Inspector inspector = m_Host.NewMail("b@other.example", "", "", "FW: minutes", "<img src=\"cid:Logo.PNG\">", new[] { stringForwarded, stringEmbedded });
+            Outlook.Inspector inspector = m_Host.NewMail("b@other.example", "", "", "FW: minutes", "<img src=\"cid:Logo.PNG\">", new[] { stringForwarded, stringEmbedded, NewFile(m_stringDir1, "agenda.txt", "x") });
+            Host.Remove((Outlook.MailItem)inspector.CurrentItem, "agenda.txt");
 
             string stringEntry = Assert.Single(NewEntries(() => Assert.True(((Outlook.MailItem)inspector.CurrentItem).Send())));
 
             Assert.Contains("\nminutes.txt (forwarded file)\n", stringEntry);
             Assert.Contains("\nLogo.PNG (embedded in email)\n", stringEntry);
+            Assert.DoesNotContain("agenda.txt", stringEntry);
             inspector.Close();
         }
 
@@ -258,9 +263,25 @@ namespace secOutlook.Tests
             Assert.Empty(NewEntries(() => Assert.True(((Outlook.MailItem)inspector.CurrentItem).Send())));
             inspector.Close();
 
-            inspector = NewMail("a@corp.example; b@other.example", stringReport);
-            Assert.Single(NewEntries(() => Assert.True(((Outlook.MailItem)inspector.CurrentItem).Send())));
-            inspector.Close();
+            // A recipient outside the domain, one given by display name, or a sender without an
+            // account: an entry.
+            foreach (string stringTo in new[] { "a@corp.example; b@other.example", "a@corp.example; John Smith", "a@corp.example" })
+            {
+                Outlook.Account[] accounts = m_Host.Application.Session.Accounts.ToArray();
+                if (stringTo == "a@corp.example")
+                    m_Host.Application.Session.Accounts.Clear();
+                inspector = NewMail(stringTo, stringReport);
+                try
+                {
+                    Assert.Single(NewEntries(() => Assert.True(((Outlook.MailItem)inspector.CurrentItem).Send())));
+                }
+                finally
+                {
+                    m_Host.Application.Session.Accounts.Clear();
+                    m_Host.Application.Session.Accounts.AddRange(accounts);
+                }
+                inspector.Close();
+            }
         }
 
         [Fact]
