@@ -91,16 +91,13 @@ namespace secOutlook
             {
                 Globals.ThisAddIn.m_secOutlookHookWin32API._secRMMOutlook_EnableHook();
                 m_boolCalledEnableHook = true;
-                // This value is overwritten just below. The value that is kept is milliseconds
-                // since 1970, not ticks.
-                m_longDateTimeFirstAttachmentCall = System.DateTime.Now.Ticks;
 
                 //Convert DateTime to Long:
-                System.TimeSpan TimeSpanX = System.DateTime.Now - new System.DateTime(1970, 1, 1);
+                System.TimeSpan TimeSpanSince1970 = System.DateTime.Now - new System.DateTime(1970, 1, 1);
                 // Holds whole milliseconds since 1970-01-01 in local time. For example, 1.5 s
                 // after the epoch gives 1500. The keys in the opened-file list are compared
                 // against this value, so both must use the same unit.
-                m_longDateTimeFirstAttachmentCall = System.Convert.ToInt64( TimeSpanX.TotalMilliseconds);
+                m_longDateTimeFirstAttachmentCall = System.Convert.ToInt64( TimeSpanSince1970.TotalMilliseconds);
             }
         }
 
@@ -227,8 +224,6 @@ namespace secOutlook
                                 }
                             }
 
-                            stringAttachmentsArray = null;
-
                             if (m_DictionaryCacheAttachments.Count != 0)
                             {
                                 // Returns None until the timeout has passed, which means keep
@@ -343,7 +338,6 @@ namespace secOutlook
                     string stringAttachmentCompletePath = m_DictionaryCacheAttachments[stringAttachmentFileName_in];
 
                     string _path = System.IO.Path.GetDirectoryName(stringAttachmentCompletePath);
-                    string _name = stringAttachmentFileName_in;
                     string _nameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(stringAttachmentCompletePath);
                     string _ext = System.IO.Path.GetExtension(stringAttachmentCompletePath);
                     int intFilePathIndex = -1;
@@ -354,28 +348,28 @@ namespace secOutlook
                     {
                         if (SortedListOpenedFiles.Keys[i] > m_longDateTimeFirstAttachmentCall)
                         {
-                            string _address_nameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(SortedListOpenedFiles.Values[i]);
-                            string _address_ext = System.IO.Path.GetExtension(SortedListOpenedFiles.Values[i]);
-                            string _address_path = System.IO.Path.GetDirectoryName(SortedListOpenedFiles.Values[i]);
+                            string _opened_nameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(SortedListOpenedFiles.Values[i]);
+                            string _opened_ext = System.IO.Path.GetExtension(SortedListOpenedFiles.Values[i]);
+                            string _opened_path = System.IO.Path.GetDirectoryName(SortedListOpenedFiles.Values[i]);
 
-                            if (_address_ext.Equals(_ext, StringComparison.CurrentCultureIgnoreCase))
+                            if (_opened_ext.Equals(_ext, StringComparison.CurrentCultureIgnoreCase))
                             {
-                                if (_address_nameWithoutExt.Equals(_nameWithoutExt, StringComparison.CurrentCultureIgnoreCase))
+                                if (_opened_nameWithoutExt.Equals(_nameWithoutExt, StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     // An entry in the temp directory is Outlook's own copy, not
                                     // the source, so it is skipped.
-                                    if (!_address_path.Equals(_path, StringComparison.CurrentCultureIgnoreCase))
+                                    if (!_opened_path.Equals(_path, StringComparison.CurrentCultureIgnoreCase))
                                     {
                                         intFilePathIndex = i;
                                     }
                                 }
                                 else if (_nameWithoutExt.EndsWith(")"))
                                 {
-                                    var result = System.Text.RegularExpressions.Regex.Replace(
+                                    string _nameWithoutCopyNumber = System.Text.RegularExpressions.Regex.Replace(
                                         _nameWithoutExt, @"\s\(\d+\)", string.Empty);
-                                    if (_address_nameWithoutExt.Equals(result, StringComparison.CurrentCultureIgnoreCase))
+                                    if (_opened_nameWithoutExt.Equals(_nameWithoutCopyNumber, StringComparison.CurrentCultureIgnoreCase))
                                     {
-                                        if (!_address_path.Equals(_path, StringComparison.CurrentCultureIgnoreCase))
+                                        if (!_opened_path.Equals(_path, StringComparison.CurrentCultureIgnoreCase))
                                         {
                                             intFilePathIndex = i;
                                         }
@@ -393,7 +387,7 @@ namespace secOutlook
                     if (intFilePathIndex != -1)
                     {
                         // A name resolved before (removed and attached again) takes the new path.
-                        m_DictionaryOfAttachments[_name] = SortedListOpenedFiles.Values[intFilePathIndex];
+                        m_DictionaryOfAttachments[stringAttachmentFileName_in] = SortedListOpenedFiles.Values[intFilePathIndex];
                         boolProcessedSuccess = true;
                     }
                 }
@@ -414,9 +408,8 @@ namespace secOutlook
         {
             long longFileLength = 0;
             DateTime DateTimeLastWriteTime = DateTime.Now;
-            bool OutVar_out = GetAttachedFileInfo(stringAttachmentFileName_in, stringAttachmentCompletePath_in, 
-                    out longFileLength, out DateTimeLastWriteTime);
-            if (OutVar_out)
+            if (GetAttachedFileInfo(stringAttachmentFileName_in, stringAttachmentCompletePath_in,
+                    out longFileLength, out DateTimeLastWriteTime))
             {
                 StringBuilderAttachments_in.Append(", Size: ");
                 StringBuilderAttachments_in.Append(longFileLength);
@@ -441,7 +434,7 @@ namespace secOutlook
         private bool GetAttachedFileInfo(String stringAttachmentFileName_in, String stringAttachmentCompletePath_in,
             out long longFileLength_out, out DateTime DateTimeLastWriteTime_out)
         {
-            bool OutVar_out = false;
+            bool boolFileInfoRead = false;
             System.IO.FileInfo FileInfo = new System.IO.FileInfo(stringAttachmentCompletePath_in);
             longFileLength_out = 0;
             DateTimeLastWriteTime_out = DateTime.MinValue;
@@ -449,30 +442,30 @@ namespace secOutlook
             {
                 longFileLength_out = FileInfo.Length;
                 DateTimeLastWriteTime_out = FileInfo.LastWriteTime;
-                OutVar_out = true;
+                boolFileInfoRead = true;
             }
             catch (Exception)
             {
 
             }
-            if (!OutVar_out)
+            if (!boolFileInfoRead)
             {
                 try
                 {
                     if (m_DictionaryCacheAttachments.ContainsKey(stringAttachmentFileName_in))
                     {
                         String stringPath = m_DictionaryCacheAttachments[stringAttachmentFileName_in];
-                        System.IO.FileInfo FileInfo1 = new System.IO.FileInfo(stringPath);
-                        longFileLength_out = FileInfo1.Length;
-                        DateTimeLastWriteTime_out = FileInfo1.LastWriteTime;
-                        OutVar_out = true;
+                        System.IO.FileInfo FileInfoTemp = new System.IO.FileInfo(stringPath);
+                        longFileLength_out = FileInfoTemp.Length;
+                        DateTimeLastWriteTime_out = FileInfoTemp.LastWriteTime;
+                        boolFileInfoRead = true;
                     }
                 }
                 catch (Exception)
                 {
                 }
             }
-            return OutVar_out;
+            return boolFileInfoRead;
         }
 
         /// <summary>
@@ -518,19 +511,19 @@ namespace secOutlook
 
             if (List_Sender.Count == 1)
             {
-                List<String> List1 = GetEmailWithoutUserName(stringTo_in);
+                List<String> List_Recipients = GetEmailWithoutUserName(stringTo_in);
 
-                boolSameDomain = IsSameDomain2(List_Sender, List1);
+                boolSameDomain = IsSameDomainAsSender(List_Sender, List_Recipients);
                 if (boolSameDomain)
                 {
-                    List1 = GetEmailWithoutUserName(stringCC_in);
+                    List_Recipients = GetEmailWithoutUserName(stringCC_in);
 
-                    boolSameDomain = IsSameDomain2(List_Sender, List1);
+                    boolSameDomain = IsSameDomainAsSender(List_Sender, List_Recipients);
                     if (boolSameDomain)
                     {
-                        List1 = GetEmailWithoutUserName(stringBCC_in);
+                        List_Recipients = GetEmailWithoutUserName(stringBCC_in);
 
-                        boolSameDomain = IsSameDomain2(List_Sender, List1);
+                        boolSameDomain = IsSameDomainAsSender(List_Sender, List_Recipients);
                     }
                 }
             }
@@ -547,8 +540,8 @@ namespace secOutlook
             {
                 foreach (String stringEmail in stringEmailList_in.Split(';'))
                 {
-                    String[] stringDomaneArray = stringEmail.Split('@');
-                    String stringDomain = (stringDomaneArray.Length == 2) ? stringDomaneArray[1] : stringEmail.Trim();
+                    String[] stringDomainArray = stringEmail.Split('@');
+                    String stringDomain = (stringDomainArray.Length == 2) ? stringDomainArray[1] : stringEmail.Trim();
                     if ((stringDomain.Length != 0) && !List_Out.Contains(stringDomain))
                     {
                         List_Out.Add(stringDomain);
@@ -559,18 +552,18 @@ namespace secOutlook
         }
 
         /// <summary>
-        /// True when every domain in the second list equals each domain in the first. An empty
-        /// second list gives true.
+        /// True when every recipient domain equals each sender domain. An empty recipient list
+        /// gives true.
         /// </summary>
-        private bool IsSameDomain2(List<string> l_List1_in, List<string> l_List2_in)
+        private bool IsSameDomainAsSender(List<string> List_Sender_in, List<string> List_Recipients_in)
         {
             bool boolSameDomain = true;
 
-            for (int i = 0; i < l_List1_in.Count; i++)
+            for (int i = 0; i < List_Sender_in.Count; i++)
             {
-                for (int j = 0; j < l_List2_in.Count; j++)
+                for (int j = 0; j < List_Recipients_in.Count; j++)
                 {
-                    if (!l_List1_in[i].Equals(l_List2_in[j], StringComparison.CurrentCultureIgnoreCase))
+                    if (!List_Sender_in[i].Equals(List_Recipients_in[j], StringComparison.CurrentCultureIgnoreCase))
                     {
                         boolSameDomain = false;
                         break;
