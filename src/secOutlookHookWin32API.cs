@@ -142,11 +142,10 @@ namespace secOutlook
                 String[] stringLineArray = stringLine.Split('~');
                 if (stringLineArray.Length == 2)
                 {
-                    long longTicks = 0;
-                    bool OutVar_out = long.TryParse(stringLineArray[0], out longTicks);
-                    if (OutVar_out && stringLineArray[1].Length != 0)
+                    long longTime = 0;
+                    if (long.TryParse(stringLineArray[0], out longTime) && stringLineArray[1].Length != 0)
                     {
-                        Globals.ThisAddIn.AddToSortedListOpenedFiles(longTicks, stringLineArray[1]);
+                        Globals.ThisAddIn.AddToSortedListOpenedFiles(longTime, stringLineArray[1]);
                     }
                 }
             }
@@ -296,10 +295,10 @@ namespace secOutlook
             {
                 try
                 {
-                    String stringSecOutlookDirectory = Globals.ThisAddIn.m_stringSecOutlookDirectory + "\\" + m_DllName;
+                    String stringDllPath = Globals.ThisAddIn.m_stringSecOutlookDirectory + "\\" + m_DllName;
 
                     //** load the library
-                    m_IntPtrDllHandle = DynamicDllLoad.LoadLibrary(stringSecOutlookDirectory);
+                    m_IntPtrDllHandle = DynamicDllLoad.LoadLibrary(stringDllPath);
                     if (m_IntPtrDllHandle != IntPtr.Zero)
                     {
                         //** load Initialize
