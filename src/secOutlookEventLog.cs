@@ -28,7 +28,7 @@ namespace secOutlook
                 if (eventLog != null)
                 {
                     eventLog.Source = stringLogName_in;
-                    eventLog.WriteEntry(Convert.ToString("INFORMATION: ") + Convert.ToString(ex.Message), EventLogEntryType.Information);
+                    eventLog.WriteEntry("INFORMATION: " + ex.Message, EventLogEntryType.Information);
                 }
             }
             finally
